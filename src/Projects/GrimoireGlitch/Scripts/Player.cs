@@ -38,7 +38,7 @@ public class Player : MonoBehaviour
 	protected IEnumerator DoVibrate()
 	{
 		yield return null;
-		VibrationManager.Vibrate(vibrateLeft: false, sec: 0.1f);
+		VibrationManager.Vibrate(amplitudeLow: false, duration: 0.1f);
 	}
 
 
@@ -144,7 +144,7 @@ public class Player : MonoBehaviour
 		gameStats.Bullets = gameStats.bulletClip;
 		ShowBullets(true);
 		SetRespawnPoint(bullets.transform.position + new Vector3(0, 10, 0));
-		gameStats.SaveProgress(respawn: false);
+		gameStats.SaveProgress(forceNowIfDirty: false);
 	}
 
 
