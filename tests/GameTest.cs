@@ -47,10 +47,13 @@ public abstract class GameTest : IDisposable
 		UnityEngine.Random.InitState(1);
 	}
 
+	/// <summary>Ends the test; no script may have failed on the way.</summary>
 	public void Dispose()
 	{
+		string[] errors = Host.Errors.ToArray();
 		Host.Reset();
 		Directory.Delete(dataPath, true);
+		Assert.Empty(errors);
 	}
 
 	/// <summary>Presses a button for one frame and releases it the next.</summary>
