@@ -79,14 +79,19 @@ public static class Program
 	}
 
 	/// <summary>
-	/// Prints every Text on screen, by its object's name.
+	/// Prints every Text on screen, by its object's name; the label of a highlighted button is marked with "> ".
 	/// </summary>
 	static void PrintScreen()
 	{
 		Console.WriteLine("----");
 		foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
-			if (text.enabled && text.color.a > 0f && text.text.Length > 0)
-				Console.WriteLine(text.name + ": " + text.text.Replace("\n", " | "));
+		{
+			if (!text.enabled || text.color.a <= 0f || text.text.Length == 0)
+				continue;
+			CustomButton button = text.transform.parent == null ? null : text.transform.parent.GetComponent<CustomButton>();
+			string mark = button != null && button.buttonState != CustomButton.State.Normal ? "> " : string.Empty;
+			Console.WriteLine(mark + text.name + ": " + text.text.Replace("\n", " | "));
+		}
 		if (Host.QuitRequested)
 			Console.WriteLine("(the game quit)");
 	}
