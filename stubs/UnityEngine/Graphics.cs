@@ -146,10 +146,10 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		float playTime;
+		float playTime, sourceVolume = 1f;
 
 		public AudioClip clip;
-		public float volume = 1f;
+		public float volume { get => sourceVolume; set => sourceVolume = Mathf.Clamp01(value); }
 		public bool loop;
 		public bool playOnAwake = true;
 		public Audio.AudioMixerGroup outputAudioMixerGroup;
