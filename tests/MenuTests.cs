@@ -41,6 +41,18 @@ public class MenuTests : GameTest
 		Host.Run(0.6f);
 	}
 
+	/// <summary>Pauses, goes down to Exit and says Yes.</summary>
+	static void PauseAndExit()
+	{
+		Pause();
+		Move("Vertical", -1f);
+		Move("Vertical", -1f);
+		Move("Vertical", -1f);
+		Pick();
+		Move("Vertical", 1f);
+		Pick();
+	}
+
 	static void NextPlatform()
 	{
 		Axis("Horizontal", 1f);
@@ -254,13 +266,7 @@ public class MenuTests : GameTest
 		Host.Run(1f);
 
 		// Exit, Yes: a white fade, then the selection without its intro.
-		Pause();
-		Move("Vertical", -1f);
-		Move("Vertical", -1f);
-		Move("Vertical", -1f);
-		Pick();
-		Move("Vertical", 1f);
-		Pick();
+		PauseAndExit();
 		Host.Run(1.5f);
 		Assert.Equal("CHOOSE YOUR PLATFORM", Shown("Title"));
 		Assert.Null(Shown("IntroText"));
@@ -291,13 +297,7 @@ public class MenuTests : GameTest
 		Assert.Null(Find<DemoActivator>("DemoDoor"));
 
 		// Exit, Yes: the demo message first.
-		Pause();
-		Move("Vertical", -1f);
-		Move("Vertical", -1f);
-		Move("Vertical", -1f);
-		Pick();
-		Move("Vertical", 1f);
-		Pick();
+		PauseAndExit();
 		Assert.NotNull(Shown("DemoMessageText"));
 		Assert.Equal("> Get it <", Shown("Upgrade"));
 		Assert.Null(Shown("Close"));
