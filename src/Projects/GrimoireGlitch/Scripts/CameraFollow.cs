@@ -87,7 +87,7 @@ public class CameraFollow : MonoBehaviour
 
 	protected int NegativeFloatDiv(float a, float b)
 	{
-		return (a * b >= 0) ? (int)a / (int)b : (int)a / (int)b - 1;
+		return (a * b >= 0 || a % b == 0) ? (int)a / (int)b : (int)a / (int)b - 1;
 	}
 
 
