@@ -23,7 +23,6 @@ namespace UnityEngine
 			return aNull || bNull ? aNull && bNull : ReferenceEquals(a, b);
 		}
 		public static bool operator !=(Object a, Object b) => !(a == b);
-		public static implicit operator bool(Object o) => o != null;
 		public override bool Equals(object other) => ReferenceEquals(this, other);
 		public override int GetHashCode() => id;
 		public override string ToString() => name;
@@ -209,8 +208,6 @@ namespace UnityEngine
 		public Vector3 localScale = Vector3.one;
 
 		public Transform parent { get => parentTransform; set => SetParent(value, true); }
-		public int childCount => children.Count;
-		public Transform GetChild(int index) => children[index];
 
 		/// <summary>The child of that name.</summary>
 		public Transform Find(string n) => children.Find(child => child.name == n);

@@ -20,7 +20,6 @@ namespace UnityEngine
 		public static double timeAsDouble { get; private set; }
 		public static double unscaledTimeAsDouble { get; private set; }
 		public static float time => (float)timeAsDouble;
-		public static float unscaledTime => (float)unscaledTimeAsDouble;
 		public static int frameCount { get; private set; }
 
 		internal static void BeginFrame(float unscaled)
@@ -188,7 +187,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	public enum LoadSceneMode { Single }
 
 	public static class SceneManager
 	{
