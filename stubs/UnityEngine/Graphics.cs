@@ -146,9 +146,10 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		float playTime, sourceVolume = 1f;
+		float sourceVolume = 1f;
 
 		public AudioClip clip;
+		public float time;
 		public float volume { get => sourceVolume; set => sourceVolume = Mathf.Clamp01(value); }
 		public bool loop;
 		public bool playOnAwake = true;
@@ -156,10 +157,8 @@ namespace UnityEngine
 		public bool isPlaying { get; private set; }
 		public AudioClip lastOneShot { get; private set; }
 
-		public float time { get => playTime; set => playTime = value; }
-
 		public void Play() { isPlaying = clip != null; }
-		public void Stop() { isPlaying = false; playTime = 0f; }
+		public void Stop() { isPlaying = false; time = 0f; }
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { lastOneShot = clip; }
 
 		/// <summary>Play time runs on unscaled time; it wraps when looping, and the source stops at the clip's end.</summary>
@@ -167,11 +166,11 @@ namespace UnityEngine
 		{
 			if (!isPlaying || !enabled)
 				return;
-			playTime += dt;
-			if (playTime >= clip.length)
+			time += dt;
+			if (time >= clip.length)
 			{
 				if (loop && clip.length > 0f)
-					playTime %= clip.length;
+					time %= clip.length;
 				else
 					Stop();
 			}

@@ -152,10 +152,12 @@ namespace UnityEngine
 				if (isEnabled == value)
 					return;
 				isEnabled = value;
-				if (this is MonoBehaviour mb && mb.awoken && gameObject.activeInHierarchy)
+				if (!(this is MonoBehaviour mb) || !gameObject.activeInHierarchy)
+					return;
+				if (mb.awoken)
 					Host.Send(mb, value ? "OnEnable" : "OnDisable");
-				if (value && this is MonoBehaviour m && gameObject.activeInHierarchy)
-					Host.QueueStart(m);
+				if (value)
+					Host.QueueStart(mb);
 			}
 		}
 	}

@@ -30,7 +30,6 @@ namespace UnityEngine
 		public Vector2 offset;
 
 		internal virtual Vector2 Size => Vector2.zero;
-		internal Rigidbody2D Body => GetComponentInParent<Rigidbody2D>();
 		internal bool Live => !destroyed && enabled && gameObject.activeInHierarchy && !gameObject.isAsset;
 
 		internal void Box(out Vector2 center, out Vector2 half)
@@ -97,10 +96,10 @@ namespace UnityEngine
 
 		internal static void Step(float dt)
 		{
-			List<Collider2D> colliders = new List<Collider2D>();
+			List<(Collider2D col, Rigidbody2D body)> colliders = new List<(Collider2D, Rigidbody2D)>();
 			foreach (Component c in Host.components.ToArray())
 				if (c is Collider2D col && col.Live)
-					colliders.Add(col);
+					colliders.Add((col, col.GetComponentInParent<Rigidbody2D>()));
 			foreach (Component c in Host.components.ToArray())
 			{
 				if (!(c is Rigidbody2D body) || body.destroyed || !body.gameObject.activeInHierarchy || body.gameObject.isAsset)
@@ -122,8 +121,8 @@ namespace UnityEngine
 			for (int i = 0; i < colliders.Count; i++)
 				for (int j = i + 1; j < colliders.Count; j++)
 				{
-					Collider2D a = colliders[i], b = colliders[j];
-					Rigidbody2D ba = a.Body, bb = b.Body;
+					(Collider2D a, Rigidbody2D ba) = colliders[i];
+					(Collider2D b, Rigidbody2D bb) = colliders[j];
 					if ((ba == null && bb == null) || ba == (object)bb || ignored.Contains(Key(a, b)))
 						continue;
 					Vector2 o = Overlap(a, b, out _);
@@ -138,15 +137,15 @@ namespace UnityEngine
 			touching = now;
 		}
 
-		static void PushOut(Rigidbody2D body, List<Collider2D> colliders)
+		static void PushOut(Rigidbody2D body, List<(Collider2D col, Rigidbody2D body)> colliders)
 		{
 			foreach (Collider2D mine in body.GetComponents<Collider2D>())
 			{
 				if (!mine.Live || mine.isTrigger)
 					continue;
-				foreach (Collider2D other in colliders)
+				foreach ((Collider2D other, Rigidbody2D otherBody) in colliders)
 				{
-					if (other.isTrigger || other.Body == (object)body || ignored.Contains(Key(mine, other)))
+					if (other.isTrigger || otherBody == (object)body || ignored.Contains(Key(mine, other)))
 						continue;
 					Vector2 o = Overlap(mine, other, out Vector2 delta);
 					if (o.x <= 0f || o.y <= 0f)
