@@ -217,10 +217,11 @@ namespace UnityEngine
 		{
 			foreach (Component c in go.components.ToArray())
 			{
-				if (c is MonoBehaviour mb && mb.awoken && mb.enabled)
+				if (!(c is MonoBehaviour mb))
+					continue;
+				if (mb.awoken && mb.enabled)
 					Send(mb, "OnDisable");
-				if (c is MonoBehaviour m)
-					StopCoroutines(m);
+				StopCoroutines(mb);
 			}
 			foreach (Transform child in go.transform.children.ToArray())
 				if (child.gameObject.activeSelf)
