@@ -261,7 +261,7 @@ public static class GameScene
 		selection.logoImage = Picture("Logo", root.transform);
 		selection.description = Label("Description", root.transform, string.Empty);
 		selection.description.rectTransform.sizeDelta = new Vector2(600f, 60f);
-		selection.introText = Label("IntroText", root.transform, "Grimoire Glitch: a game for seven machines that never were");
+		selection.introText = Label("IntroText", root.transform, "Grimoire Glitch: a game for seven machines that never were", false);
 		selection.whiteFade = Picture("WhiteFade", root.transform);
 		selection.selectionCamera = Obj("SelectionCamera", root.transform).AddComponent<Camera>();
 

@@ -261,6 +261,7 @@ public class MenuTests : GameTest
 		Press("Submit");
 		Host.Run(1.5f);
 		Assert.NotNull(Shown("NewGameText"));
+		Assert.Null(Shown("IntroText"));
 		Assert.StartsWith("0/", Shown("Coins"));
 		Press("Submit");
 		Host.Run(1f);

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -30,5 +32,18 @@ public class SelectionTests : GameTest
 		Assert.False(Host.QuitRequested);
 		Press("Submit");
 		Assert.True(Host.QuitRequested);
+	}
+
+	[Fact]
+	public void StartAnswersANumberItCannotReadAsAnUnknownCommandAndGoesOn()
+	{
+		TextWriter console = Console.Out;
+		StringWriter output = new StringWriter();
+		Console.SetIn(new StringReader("Horizontal x\nwait 1\nSubmit\nwait 1.5\n"));
+		Console.SetOut(output);
+		Program.Main(new string[0]);
+		Console.SetOut(console);
+		Assert.Contains("Unknown command: Horizontal x", output.ToString());
+		Assert.Equal("CHOOSE YOUR PLATFORM", Shown("Title"));
 	}
 }
