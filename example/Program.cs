@@ -45,9 +45,9 @@ public static class Program
 	static bool Run(string[] words)
 	{
 		float Seconds(int index) => words.Length > index ? float.Parse(words[index], CultureInfo.InvariantCulture) : 0f;
-		// Past the command each word is a button or a number: a line with a number that can't be read is unknown.
+		// Past the command each word but hold's button is a number: a line with a number that can't be read is unknown.
 		for (int i = 1; i < words.Length; i++)
-			if (Array.IndexOf(buttons, words[i]) < 0 && !float.TryParse(words[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
+			if ((i != 1 || words[0] != "hold") && !float.TryParse(words[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
 				return false;
 		if (words[0] == "wait" && words.Length == 2)
 			Host.Run(Seconds(1));

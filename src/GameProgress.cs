@@ -714,7 +714,14 @@ public class GameProgress : MonoBehaviour
 			BinaryReader reader = new BinaryReader(file);
 
 			//process load operation
-			BinaryReaderPullData(reader, file);
+			try
+			{
+				BinaryReaderPullData(reader, file);
+			}
+			catch (EndOfStreamException)
+			{
+				//a file that ends early keeps what was read
+			}
 
 			//close operations
 			CloseSaveFile(file, reader);

@@ -297,6 +297,18 @@ public class MenuTests : GameTest
 		Axis("Horizontal", 1f, 1.6f);
 		Assert.Null(Find<DemoActivator>("DemoDoor"));
 
+		// A reposition puts its target at the new local position, also under a scaled parent.
+		GameObject wall = new GameObject("Wall");
+		wall.SetActive(false);
+		wall.transform.SetParent(new GameObject("Scaled").transform);
+		wall.transform.parent.localScale = new Vector3(2f, 2f, 1f);
+		DemoActivator mover = wall.AddComponent<DemoActivator>();
+		mover.neededCollectibles = new Collectible[0];
+		mover.reposition = true;
+		mover.newPos = new Vector3(10f, 0f, 0f);
+		wall.SetActive(true);
+		Assert.Equal(new Vector3(10f, 0f, 0f), wall.transform.localPosition);
+
 		// Exit, Yes: the demo message first.
 		PauseAndExit();
 		Assert.NotNull(Shown("DemoMessageText"));

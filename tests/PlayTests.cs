@@ -117,6 +117,7 @@ public class PlayTests : GameTest
 		Assert.Equal(1, GameProgress.Instance.currentDeaths);
 		Assert.True(Until(() => !player.isDying, 3f));
 		Assert.Equal(new Vector3(10f, -57f, 0f), player.transform.position);
+		Assert.Equal(Vector2.zero, player.GetComponent<Rigidbody2D>().velocity);	// not still falling
 
 		Arrow arrow = Item<Arrow>("Arrow", 50f, -57f);
 		arrow.isMoving = true;
@@ -287,6 +288,25 @@ public class PlayTests : GameTest
 		Assert.True(Find<Amulet>("Amulet").collected);
 		Assert.True(Find<Guardian>("Guardian").collected);
 		Assert.Equal(3, GameProgress.Instance.enemiesKilled);
+	}
+
+	[Fact]
+	public void FilesThatEndEarlyKeepWhatTheyHoldAndTheSavesGoOn()
+	{
+		WriteProgress(w =>
+		{
+			Section(w, 0);	// coins: the first taken
+			w.Write(1);	// chests: one, cut before its id
+		});
+		long cut = new FileInfo(ProgressFile).Length;
+		using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(dataPath, "settings.dat"))))
+			writer.Write(2);	// the sound volume, cut before the music's
+		StartGame();
+		Assert.Equal(2, PlayerPrefs.GetInt("SoundVol"));
+		Assert.Equal("1/2", Shown("Coins"));
+		Axis("Horizontal", 1f, 1.6f);
+		Host.Run(21f);
+		Assert.True(new FileInfo(ProgressFile).Length > cut);	// saved again
 	}
 
 	[Fact]

@@ -39,11 +39,12 @@ public class SelectionTests : GameTest
 	{
 		TextWriter console = Console.Out;
 		StringWriter output = new StringWriter();
-		Console.SetIn(new StringReader("Horizontal x\nwait 1\nSubmit\nwait 1.5\n"));
+		Console.SetIn(new StringReader("Horizontal x\nwait Submit\nwait 1\nSubmit\nwait 1.5\n"));
 		Console.SetOut(output);
 		Program.Main(new string[0]);
 		Console.SetOut(console);
 		Assert.Contains("Unknown command: Horizontal x", output.ToString());
+		Assert.Contains("Unknown command: wait Submit", output.ToString());
 		Assert.Equal("CHOOSE YOUR PLATFORM", Shown("Title"));
 	}
 }

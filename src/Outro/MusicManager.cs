@@ -306,7 +306,7 @@ public class MusicManager : MonoBehaviour {
 				audioSrcs[(activeAudioSrc + 1) % 2].volume = 0f;
 				audioSrcs[activeAudioSrc].volume = 0f;
 
-				yield return new WaitForSeconds (pauseBetweenSongsTime);
+				yield return new WaitForSecondsRealtime (pauseBetweenSongsTime);
 
 				shuffleIndex = (shuffleIndex + 1) % songs.Length;
 				if (IsForcedTag (currentTag)) {

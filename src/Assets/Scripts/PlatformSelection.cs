@@ -726,7 +726,14 @@ public class PlatformSelection : MonoBehaviour
 		{
 			FileStream fileStream = File.OpenRead(Application.persistentDataPath + str + "/settings.dat");
 			BinaryReader binaryReader = new BinaryReader(fileStream);
-			BinaryReaderPullData(binaryReader);
+			try
+			{
+				BinaryReaderPullData(binaryReader);
+			}
+			catch (EndOfStreamException)
+			{
+				// A file that ends early keeps what was read.
+			}
 			Debug.Log("Loaded settings: soundVol=" + PlayerPrefs.GetInt("SoundVol", -1) + " musicVol=" + PlayerPrefs.GetInt("MusicVol", -1) + " platform=" + PlayerPrefs.GetInt("SelectedPlatform", -1) + " seed=" + PlayerPrefs.GetInt("RandomizeSeed", -1));
 			binaryReader.Close();
 			fileStream.Close();

@@ -88,6 +88,7 @@ public class VibrationManager : MonoBehaviour
                 {
                     playerIndex = testPlayerIndex;
                     playerIndexSet = true;
+                    break;
                 }
             }
         }

@@ -73,6 +73,7 @@ public class DemoActivator : MonoBehaviour {
         if (!GameProgress.isDemo)
         {
             this.enabled = false;
+            return;
         }
         if (!activated && neededCollectibles.Length > 0)
         {
@@ -125,7 +126,7 @@ public class DemoActivator : MonoBehaviour {
             objectToActivate.SetActive(activate);
         } else
         {
-            objectToActivate.transform.Translate(newPos - objectToActivate.transform.localPosition);
+            objectToActivate.transform.localPosition = newPos;
         }
     }
 }

@@ -48,6 +48,7 @@ public class SaveIcon : MonoBehaviour {
         if (instance != null)
         {
             if (show) {
+                instance.timeUntilHide = 0;
                 instance.saveContainer.SetActive(show);
             } else
             {

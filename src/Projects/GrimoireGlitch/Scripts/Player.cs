@@ -121,8 +121,9 @@ public class Player : MonoBehaviour
 	{
 		isDying = false;
 
-		// Move the player back to its respawn point.
+		// Move the player back to its respawn point, at rest.
 		transform.position = respawnPoint;
+		GetComponent<Rigidbody2D>().velocity = Vector2.zero;
 
 		// Restore player visibility and collider.
 		GetComponent<SpriteRenderer>().sortingOrder = originalSortingOrder;

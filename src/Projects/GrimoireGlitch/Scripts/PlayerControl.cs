@@ -162,8 +162,8 @@ public class PlayerControl : MonoBehaviour
 
 	void OnCollisionStay2D(Collision2D collision)
 	{
-		// Standing on it if the contact normal points up at the player.
-		if (collision.contacts[0].normal.y > 0.5f)
+		// Standing on it if a contact normal points up at the player.
+		if (System.Array.Exists(collision.contacts, contact => contact.normal.y > 0.5f))
 			groundColliders.Add(collision.collider);
 		else
 			groundColliders.Remove(collision.collider);
