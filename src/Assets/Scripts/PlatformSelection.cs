@@ -161,12 +161,12 @@ public class PlatformSelection : MonoBehaviour
 		instance = this;
 		Application.targetFrameRate = 60;
 		GameProgress.isDemo = isDemo;
-		gameContainer.SetActive(value: false);
-		whiteFade.gameObject.SetActive(value: true);
+		gameContainer.SetActive(false);
+		whiteFade.gameObject.SetActive(true);
 		whiteFadeMat = whiteFade.material;
 		whiteFadeMat.SetColor("_Color", new Color(1f, 1f, 1f, 1f));
 		playingIntro = true;
-		playContainer.GetComponent<Animator>().SetBool("Show", value: false);
+		playContainer.GetComponent<Animator>().SetBool("Show", false);
 		notAvailableText.gameObject.SetActive(isDemo);
 		Color color = notAvailableText.color;
 		color.a = 0f;
@@ -202,7 +202,7 @@ public class PlatformSelection : MonoBehaviour
 		{
 			updatingSelection = true;
 			HideSelectionShowGame();
-			whiteFade.gameObject.SetActive(value: false);
+			whiteFade.gameObject.SetActive(false);
 			yield return new WaitForSecondsRealtime(1f);
 			yield return StartCoroutine(ShowGameIntros());
 			yield break;
@@ -234,7 +234,7 @@ public class PlatformSelection : MonoBehaviour
 		if (straightToSelection)
 		{
 			playingIntro = false;
-			playContainer.GetComponent<Animator>().SetBool("Show", value: true);
+			playContainer.GetComponent<Animator>().SetBool("Show", true);
 			straightToSelection = false;
 			yield break;
 		}
@@ -274,15 +274,15 @@ public class PlatformSelection : MonoBehaviour
 	{
 		canSkipIntro = false;
 		yield return StartCoroutine(FadeWhite(1f));
-		introText.gameObject.SetActive(value: false);
-		titleText.gameObject.SetActive(value: true);
-		logoImage.gameObject.SetActive(value: true);
-		description.gameObject.SetActive(value: true);
-		platformsContainer.SetActive(value: true);
+		introText.gameObject.SetActive(false);
+		titleText.gameObject.SetActive(true);
+		logoImage.gameObject.SetActive(true);
+		description.gameObject.SetActive(true);
+		platformsContainer.SetActive(true);
 		yield return new WaitForSeconds(0.1f);
 		yield return StartCoroutine(FadeWhite(0f));
 		playingIntro = false;
-		playContainer.GetComponent<Animator>().SetBool("Show", value: true);
+		playContainer.GetComponent<Animator>().SetBool("Show", true);
 	}
 
 	private void Update()
@@ -444,7 +444,7 @@ public class PlatformSelection : MonoBehaviour
 		float originalHeight = description.rectTransform.rect.height;
 		Vector2 descriptionSize = description.rectTransform.sizeDelta;
 		bool changedText = false;
-		playContainer.GetComponent<Animator>().SetBool("Show", value: false);
+		playContainer.GetComponent<Animator>().SetBool("Show", false);
 		if (isDemo)
 		{
 			Color color = notAvailableText.color;
@@ -486,7 +486,7 @@ public class PlatformSelection : MonoBehaviour
 		updatingSelection = false;
 		if (!isDemo || demoPlatforms.Contains(platforms[selectedIndex]))
 		{
-			playContainer.GetComponent<Animator>().SetBool("Show", value: true);
+			playContainer.GetComponent<Animator>().SetBool("Show", true);
 			yield break;
 		}
 		Color color2 = notAvailableText.color;
@@ -526,7 +526,7 @@ public class PlatformSelection : MonoBehaviour
 
 	protected IEnumerator ShowGameIntros()
 	{
-		introLogo.SetActive(value: true);
+		introLogo.SetActive(true);
 		if (platforms[selectedIndex] == SimulatedPlatform.VirtualPlatform.ColorNSBOS || platforms[selectedIndex] == SimulatedPlatform.VirtualPlatform.SomeToyAdvanced || platforms[selectedIndex] == SimulatedPlatform.VirtualPlatform.Emulator)
 		{
 			changeSelectionSound.PlayOneShot(logoSoundLight);
@@ -540,15 +540,15 @@ public class PlatformSelection : MonoBehaviour
 		{
 			yield return null;
 		}
-		introLogo.SetActive(value: false);
+		introLogo.SetActive(false);
 		if (GameProgress.Instance.CoinsCollected <= 0)
 		{
-			introGameText.SetActive(value: true);
+			introGameText.SetActive(true);
 			changeSelectionSound.PlayOneShot(introTextSound);
 		}
 		else
 		{
-			continueText.SetActive(value: true);
+			continueText.SetActive(true);
 			changeSelectionSound.PlayOneShot(continueTextSound);
 		}
 		yield return new WaitForSecondsRealtime(1f);
@@ -557,30 +557,30 @@ public class PlatformSelection : MonoBehaviour
 			yield return null;
 		}
 		Time.timeScale = 1f;
-		musicManager.SetActive(value: true);
+		musicManager.SetActive(true);
 		GUIManager.Instance.blockGui = false;
 		GUIManager.guiShown = false;
-		introGameText.SetActive(value: false);
-		continueText.SetActive(value: false);
-		introCanvas.SetActive(value: false);
-		base.gameObject.SetActive(value: false);
+		introGameText.SetActive(false);
+		continueText.SetActive(false);
+		introCanvas.SetActive(false);
+		gameObject.SetActive(false);
 		updatingSelection = false;
 		goingToGame = false;
 	}
 
 	private void HideSelectionShowGame()
 	{
-		Time.timeScale = 1e-05f;
+		Time.timeScale = 0.00001f;
 		simulationMgr.selectedPlatform = platforms[selectedIndex];
-		gameContainer.SetActive(value: true);
-		titleText.gameObject.SetActive(value: false);
-		logoImage.gameObject.SetActive(value: false);
-		description.gameObject.SetActive(value: false);
-		musicManager.SetActive(value: false);
+		gameContainer.SetActive(true);
+		titleText.gameObject.SetActive(false);
+		logoImage.gameObject.SetActive(false);
+		description.gameObject.SetActive(false);
+		musicManager.SetActive(false);
 		gameCamera.transform.localPosition = new Vector3(0f, 1440f, -10f);
-		introCanvas.SetActive(value: true);
-		introLogo.SetActive(value: false);
-		introGameText.SetActive(value: false);
+		introCanvas.SetActive(true);
+		introLogo.SetActive(false);
+		introGameText.SetActive(false);
 		GUIManager.Instance.blockGui = true;
 		GUIManager.guiShown = true;
 		selectionCamera.cullingMask = LayerMask.GetMask("UI");
@@ -645,14 +645,14 @@ public class PlatformSelection : MonoBehaviour
 			else if (saveSettingsDirty)
 			{
 				saveSettingsNow = true;
-				SaveIcon.Show(show: true);
+				SaveIcon.Show(true);
 			}
 			yield return null;
 			if (saveSettingsNow)
 			{
 				saveSettingsNow = false;
 				SaveSettingsToDisk();
-				SaveIcon.Show(show: false);
+				SaveIcon.Show(false);
 				yield return null;
 			}
 		}
