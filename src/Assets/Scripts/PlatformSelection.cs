@@ -171,10 +171,9 @@ public class PlatformSelection : MonoBehaviour
 		Color color = notAvailableText.color;
 		color.a = 0f;
 		notAvailableText.color = color;
-		GameObject[] array = demoObjects;
-		foreach (GameObject gameObject in array)
+		foreach (GameObject demoObject in demoObjects)
 		{
-			gameObject.SetActive(isDemo);
+			demoObject.SetActive(isDemo);
 		}
 		musicAudioSources = new AudioSource[2];
 		musicAudioSources[0] = selectionMusic;
@@ -256,18 +255,15 @@ public class PlatformSelection : MonoBehaviour
 	protected void UpdateScaleOnResolutionChange()
 	{
 		lastScreenHeight = Screen.height;
-		int num = (Screen.height - 140) / 400 + 1;
-		Vector3 localScale = new Vector3(num, num, 1f);
+		int scale = (Screen.height - 140) / 400 + 1;
+		Vector3 localScale = new Vector3(scale, scale, 1f);
 		titleText.rectTransform.localScale = localScale;
 		logoImage.rectTransform.localScale = localScale;
 		description.rectTransform.localScale = localScale;
 		introText.rectTransform.localScale = localScale;
-		titleText.rectTransform.position = titleOriginalPos + new Vector3(0f, 5f * (float)(num - 1), 0f);
-		RectTransform rectTransform = description.rectTransform;
-		Vector2 anchorMax = new Vector2(0.5f - 0.45f / (float)num, description.rectTransform.anchorMin.y);
-		Vector2 anchorMax2 = new Vector2(0.5f + 0.45f / (float)num, description.rectTransform.anchorMin.y);
-		rectTransform.anchorMin = anchorMax;
-		description.rectTransform.anchorMax = anchorMax2;
+		titleText.rectTransform.position = titleOriginalPos + new Vector3(0f, 5f * (scale - 1), 0f);
+		description.rectTransform.anchorMin = new Vector2(0.5f - 0.45f / scale, description.rectTransform.anchorMin.y);
+		description.rectTransform.anchorMax = new Vector2(0.5f + 0.45f / scale, description.rectTransform.anchorMin.y);
 	}
 
 	protected IEnumerator FadeToSelection()
@@ -407,15 +403,15 @@ public class PlatformSelection : MonoBehaviour
 				startImageScale[i] = selectionImages[i].transform.localScale;
 				continue;
 			}
-			int num = (i - selectedIndex + selectionImages.Length / 2 + selectionImages.Length) % selectionImages.Length - selectionImages.Length / 2;
+			int offset = (i - selectedIndex + selectionImages.Length / 2 + selectionImages.Length) % selectionImages.Length - selectionImages.Length / 2;
 			if (!animate)
 			{
 				selectionImages[i].transform.localScale = new Vector3(0.67f, 0.67f, 1f);
 				selectionBorders[i].size = new Vector2(450f, 300f);
-				selectionImages[i].transform.parent.localPosition = new Vector3(105f * Mathf.Sign(num) + 463f * num, 0f, 10f);
+				selectionImages[i].transform.parent.localPosition = new Vector3(105f * Mathf.Sign(offset) + 463f * offset, 0f, 10f);
 				continue;
 			}
-			finalPos[i] = 105f * Mathf.Sign(num) + 463f * num;
+			finalPos[i] = 105f * Mathf.Sign(offset) + 463f * offset;
 			startPos[i] = selectionImages[i].transform.parent.localPosition.x;
 			finalBorderSize[i] = new Vector2(450f, 300f);
 			startBorderSize[i] = selectionBorders[i].size;
@@ -676,13 +672,13 @@ public class PlatformSelection : MonoBehaviour
 	public static void SaveSettingsToDisk()
 	{
 		saveSettingsDirty = false;
-		saveSettingsWaitTime = 30f;
-		string str = (!SocialPlatformManager.ActivePlatform.CurrentUserSocialId.Equals(string.Empty)) ? ("/" + SocialPlatformManager.ActivePlatform.CurrentUserSocialId) : string.Empty;
-		if (!Directory.Exists(Application.persistentDataPath + str))
+		saveSettingsWaitTime = timeBetweenSettingsSaves;
+		string userPath = (!SocialPlatformManager.ActivePlatform.CurrentUserSocialId.Equals(string.Empty)) ? ("/" + SocialPlatformManager.ActivePlatform.CurrentUserSocialId) : string.Empty;
+		if (!Directory.Exists(Application.persistentDataPath + userPath))
 		{
-			Directory.CreateDirectory(Application.persistentDataPath + str);
+			Directory.CreateDirectory(Application.persistentDataPath + userPath);
 		}
-		FileStream fileStream = File.OpenWrite(Application.persistentDataPath + str + "/settings.dat");
+		FileStream fileStream = File.OpenWrite(Application.persistentDataPath + userPath + "/settings.dat");
 		BinaryWriter binaryWriter = new BinaryWriter(fileStream);
 		BinaryWriterPushData(binaryWriter);
 		binaryWriter.Close();
@@ -720,11 +716,11 @@ public class PlatformSelection : MonoBehaviour
 
 	protected void LoadSettings()
 	{
-		string str = (!SocialPlatformManager.ActivePlatform.CurrentUserSocialId.Equals(string.Empty)) ? ("/" + SocialPlatformManager.ActivePlatform.CurrentUserSocialId) : string.Empty;
-		Debug.Log(Application.persistentDataPath + str + "/settings.dat");
-		if (File.Exists(Application.persistentDataPath + str + "/settings.dat"))
+		string userPath = (!SocialPlatformManager.ActivePlatform.CurrentUserSocialId.Equals(string.Empty)) ? ("/" + SocialPlatformManager.ActivePlatform.CurrentUserSocialId) : string.Empty;
+		Debug.Log(Application.persistentDataPath + userPath + "/settings.dat");
+		if (File.Exists(Application.persistentDataPath + userPath + "/settings.dat"))
 		{
-			FileStream fileStream = File.OpenRead(Application.persistentDataPath + str + "/settings.dat");
+			FileStream fileStream = File.OpenRead(Application.persistentDataPath + userPath + "/settings.dat");
 			BinaryReader binaryReader = new BinaryReader(fileStream);
 			try
 			{
@@ -742,16 +738,16 @@ public class PlatformSelection : MonoBehaviour
 
 	protected void BinaryReaderPullData(BinaryReader reader)
 	{
-		int num = reader.ReadInt32();
-		PlayerPrefs.SetInt("SoundVol", num);
-		audioMixer.SetFloat("SoundVol", (num != 0) ? ((float)(-5 * (5 - num))) : (-80f));
-		int num2 = reader.ReadInt32();
-		PlayerPrefs.SetInt("MusicVol", num2);
-		audioMixer.SetFloat("MusicVol", (num2 != 0) ? ((float)(-5 * (5 - num2))) : (-80f));
+		int soundVolume = reader.ReadInt32();
+		PlayerPrefs.SetInt("SoundVol", soundVolume);
+		audioMixer.SetFloat("SoundVol", (soundVolume != 0) ? (-5 * (5 - soundVolume)) : (-80f));
+		int musicVolume = reader.ReadInt32();
+		PlayerPrefs.SetInt("MusicVol", musicVolume);
+		audioMixer.SetFloat("MusicVol", (musicVolume != 0) ? (-5 * (5 - musicVolume)) : (-80f));
 		PlayerPrefs.SetInt("SelectedPlatform", reader.ReadInt32());
-		int num3 = reader.ReadInt32();
-		PlayerPrefs.SetInt("RandomizeSeed", num3);
-		GameProgress.randomizeSeed = num3;
+		int seed = reader.ReadInt32();
+		PlayerPrefs.SetInt("RandomizeSeed", seed);
+		GameProgress.randomizeSeed = seed;
 		if (reader.BaseStream.Position != reader.BaseStream.Length)
 		{
 			GameProgress.bestTime = reader.ReadSingle();
