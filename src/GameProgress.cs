@@ -734,15 +734,15 @@ public class GameProgress : MonoBehaviour
 	public void BinaryReaderPullData(BinaryReader reader, Stream file)
 	{
 		//load info on which coins have already been taken
-		int total = reader.ReadInt32(), coinID;
+		int total = reader.ReadInt32(), id;
 		bool registered = false;
 		for (int i = 0; i < total; i++)
 		{
-			coinID = reader.ReadInt32();
+			id = reader.ReadInt32();
 			registered = false;
 			foreach (Coin coin in coins)
 			{
-				if (coin.coinId == coinID)
+				if (coin.coinId == id)
 				{
 					registered = true;
 					coin.Load(reader);
@@ -751,7 +751,7 @@ public class GameProgress : MonoBehaviour
 			}
 			if (!registered) //if not found by id, should avoid errors further down the pipeline
 			{
-				Debug.LogWarning("PROGRESS LOAD: Read inexistent coin id: " + coinID);
+				Debug.LogWarning("PROGRESS LOAD: Read inexistent coin id: " + id);
 				reader.ReadBoolean(); //to skip the data that would be read by the coin
 			}
 		}
@@ -767,11 +767,11 @@ public class GameProgress : MonoBehaviour
 		total = reader.ReadInt32();
 		for (int i = 0; i < total; i++)
 		{
-			coinID = reader.ReadInt32();
+			id = reader.ReadInt32();
 			registered = false;
 			foreach (Chest chest in chests)
 			{
-				if (chest.chestId == coinID)
+				if (chest.chestId == id)
 				{
 					registered = true;
 					chest.Load(reader);
@@ -780,7 +780,7 @@ public class GameProgress : MonoBehaviour
 			}
 			if (!registered) //if not found by id, should avoid errors further down the pipeline
 			{
-				Debug.LogWarning("PROGRESS LOAD: Read inexistent chest id: " + coinID);
+				Debug.LogWarning("PROGRESS LOAD: Read inexistent chest id: " + id);
 				reader.ReadBoolean(); //to skip the data that would be read by the chest
 			}
 		}
@@ -796,11 +796,11 @@ public class GameProgress : MonoBehaviour
 		total = reader.ReadInt32();
 		for (int i = 0; i < total; i++)
 		{
-			coinID = reader.ReadInt32();
+			id = reader.ReadInt32();
 			registered = false;
 			foreach (Pot pot in pots)
 			{
-				if (pot.potId == coinID)
+				if (pot.potId == id)
 				{
 					registered = true;
 					pot.Load(reader);
@@ -809,7 +809,7 @@ public class GameProgress : MonoBehaviour
 			}
 			if (!registered) //if not found by id, should avoid errors further down the pipeline
 			{
-				Debug.LogWarning("PROGRESS LOAD: Read inexistent pot id: " + coinID);
+				Debug.LogWarning("PROGRESS LOAD: Read inexistent pot id: " + id);
 				reader.ReadBoolean(); //to skip the data that would be read by the pot
 			}
 		}
@@ -825,11 +825,11 @@ public class GameProgress : MonoBehaviour
 		total = reader.ReadInt32();
 		for (int i = 0; i < total; i++)
 		{
-			coinID = reader.ReadInt32();
+			id = reader.ReadInt32();
 			registered = false;
 			foreach (Destructible breakable in breakables)
 			{
-				if (breakable.destructibleId == coinID)
+				if (breakable.destructibleId == id)
 				{
 					registered = true;
 					breakable.Load(reader);
@@ -838,7 +838,7 @@ public class GameProgress : MonoBehaviour
 			}
 			if (!registered) //if not found by id, should avoid errors further down the pipeline
 			{
-				Debug.LogWarning("PROGRESS LOAD: Read inexistent destructible id: " + coinID);
+				Debug.LogWarning("PROGRESS LOAD: Read inexistent destructible id: " + id);
 				reader.ReadBoolean(); //to skip the data that would be read by the destructible
 			}
 		}
@@ -854,11 +854,11 @@ public class GameProgress : MonoBehaviour
 		total = reader.ReadInt32();
 		for (int i = 0; i < total; i++)
 		{
-			coinID = reader.ReadInt32();
+			id = reader.ReadInt32();
 			registered = false;
 			foreach (PressurePlate plate in plates)
 			{
-				if (plate.plateId == coinID)
+				if (plate.plateId == id)
 				{
 					registered = true;
 					plate.Load(reader);
@@ -867,7 +867,7 @@ public class GameProgress : MonoBehaviour
 			}
 			if (!registered) //if not found by id, should avoid errors further down the pipeline
 			{
-				Debug.LogWarning("PROGRESS LOAD: Read inexistent pressure plate id: " + coinID);
+				Debug.LogWarning("PROGRESS LOAD: Read inexistent pressure plate id: " + id);
 				reader.ReadBoolean(); //to skip the data that would be read by the plate
 			}
 		}
@@ -883,11 +883,11 @@ public class GameProgress : MonoBehaviour
 		total = reader.ReadInt32();
 		for (int i = 0; i < total; i++)
 		{
-			coinID = reader.ReadInt32();
+			id = reader.ReadInt32();
 			registered = false;
 			foreach (LevelScreen level in levels)
 			{
-				if (level.levelId == coinID)
+				if (level.levelId == id)
 				{
 					registered = true;
 					level.Load(reader);
@@ -896,7 +896,7 @@ public class GameProgress : MonoBehaviour
 			}
 			if (!registered) //if not found by id, should avoid errors further down the pipeline
 			{
-				Debug.LogWarning("PROGRESS LOAD: Read inexistent level screen id: " + coinID);
+				Debug.LogWarning("PROGRESS LOAD: Read inexistent level screen id: " + id);
 				reader.ReadBoolean(); //to skip the data that would be read by the level screen
 			}
 		}
@@ -936,11 +936,11 @@ public class GameProgress : MonoBehaviour
 		total = reader.ReadInt32();
 		for (int i = 0; i < total; i++)
 		{
-			coinID = reader.ReadInt32();
+			id = reader.ReadInt32();
 			registered = false;
 			foreach (Amulet amulet in amulets)
 			{
-				if (amulet.amuletId == coinID)
+				if (amulet.amuletId == id)
 				{
 					registered = true;
 					amulet.Load(reader);
@@ -949,7 +949,7 @@ public class GameProgress : MonoBehaviour
 			}
 			if (!registered) //if not found by id, should avoid errors further down the pipeline
 			{
-				Debug.LogWarning("PROGRESS LOAD: Read inexistent amulet id: " + coinID);
+				Debug.LogWarning("PROGRESS LOAD: Read inexistent amulet id: " + id);
 				reader.ReadBoolean(); //to skip the data that would be read by the amulet
 			}
 		}
@@ -965,11 +965,11 @@ public class GameProgress : MonoBehaviour
 		total = reader.ReadInt32();
 		for (int i = 0; i < total; i++)
 		{
-			coinID = reader.ReadInt32();
+			id = reader.ReadInt32();
 			registered = false;
 			foreach (Guardian guardian in guardians)
 			{
-				if (guardian.guardianId == coinID)
+				if (guardian.guardianId == id)
 				{
 					registered = true;
 					guardian.Load(reader);
@@ -978,7 +978,7 @@ public class GameProgress : MonoBehaviour
 			}
 			if (!registered) //if not found by id, should avoid errors further down the pipeline
 			{
-				Debug.LogWarning("PROGRESS LOAD: Read inexistent guardian id: " + coinID);
+				Debug.LogWarning("PROGRESS LOAD: Read inexistent guardian id: " + id);
 				reader.ReadBoolean(); //to skip the data that would be read by the guardian
 			}
 		}
