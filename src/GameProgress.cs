@@ -538,7 +538,7 @@ public class GameProgress : MonoBehaviour
 		if (Achievements.Instance.IsAchievementUnlocked(Achievements.AchievementID.Check))
 			return;
 		bool complete = true;
-		for (int i = 0; i < uncheckedLevels.Count; i--, i++)
+		for (int i = 0; i < uncheckedLevels.Count;)
 		{
 			if (!uncheckedLevels[i].completedIcon.activeSelf)
 			{
