@@ -87,8 +87,8 @@ public class PressurePlate : MonoBehaviour {
 			StartCoroutine (ResetCullingMode ());
 			anim.ResetTrigger ("Reset");
 			anim.SetTrigger ("Pressed");
-			float oribinalVol = GetComponent<AudioSource> ().volume;
-			GetComponent<AudioSource> ().PlayOneShot (pressSound, oribinalVol > 0 ? 1 / oribinalVol : 1);
+			float originalVol = GetComponent<AudioSource> ().volume;
+			GetComponent<AudioSource> ().PlayOneShot (pressSound, originalVol > 0 ? 1 / originalVol : 1);
 		}
 
 		if (mapShortcutHide != null) {
@@ -158,13 +158,13 @@ public class PressurePlate : MonoBehaviour {
 		}
 
 		// Sound fadeout.
-		float oribinalVol = wallMoveSoundSource.volume;
-		wallMoveSoundSource.volume = oribinalVol / 1.5f;
+		float originalVol = wallMoveSoundSource.volume;
+		wallMoveSoundSource.volume = originalVol / 1.5f;
 		yield return new WaitForSeconds (0.15f);
-		wallMoveSoundSource.volume = oribinalVol / 3f;
+		wallMoveSoundSource.volume = originalVol / 3f;
 		yield return new WaitForSeconds (0.15f);
 		wallMoveSoundSource.Stop ();
-		wallMoveSoundSource.volume = oribinalVol;
+		wallMoveSoundSource.volume = originalVol;
 	}
 
 	private void SetOriginalPos() {
