@@ -73,8 +73,8 @@ public class Destructible : MonoBehaviour {
 		int id = 0;
 		while (destructibleId == -1) {
 			bool viableId = true;
-			foreach (Destructible plate in destructibles) {
-				if (id == plate.destructibleId) {
+			foreach (Destructible destructible in destructibles) {
+				if (id == destructible.destructibleId) {
 					viableId = false;
 					break;
 				}
