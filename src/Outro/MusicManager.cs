@@ -102,15 +102,15 @@ public class MusicManager : MonoBehaviour {
 
 	protected void ShuffleSongs () {
 		// Shuffle playlist
-		List<int> origns = new List<int> ();
+		List<int> unshuffled = new List<int> ();
 		shuffleList = new int[songs.Length];
 		for (int i = 0; i < songs.Length; i++) {
-			origns.Add (i);
+			unshuffled.Add (i);
 		}
 		for (int i = 0; i < songs.Length; i++) {
-			int randomIndex = UnityEngine.Random.Range (0, origns.Count);
-			shuffleList[i] = origns[randomIndex];
-			origns.RemoveAt (randomIndex);
+			int randomIndex = UnityEngine.Random.Range (0, unshuffled.Count);
+			shuffleList[i] = unshuffled[randomIndex];
+			unshuffled.RemoveAt (randomIndex);
 		}
 	}
 
