@@ -116,7 +116,7 @@ public class StatsUpdater : MonoBehaviour
         displayTime %= 3600;
         int minutes = displayTime / 60;
         field.text += (minutes > 9 ? string.Empty : "0") + minutes + ":";
-        minutes = displayTime % 60;
-        field.text += (minutes > 9 ? string.Empty : "0") + minutes;
+        int seconds = displayTime % 60;
+        field.text += (seconds > 9 ? string.Empty : "0") + seconds;
     }
 }
