@@ -93,7 +93,7 @@ public class LevelScreen : MonoBehaviour
 		{
 			if (hasCompletedIcon) //as opposed to a dot on the map, with no check
 			{
-				completedIcon = (GameObject)Instantiate(completedIcon);
+				completedIcon = Instantiate(completedIcon);
 				completedIcon.transform.SetParent(GUIManager.Instance.completedIconsContainer.transform);
 				completedIcon.GetComponent<Image>().rectTransform.position = 
 					minimapCellFog.GetComponent<Image>().rectTransform.position + new Vector3(4, -3, 0);

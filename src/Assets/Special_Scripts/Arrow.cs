@@ -40,7 +40,7 @@ public class Arrow : MonoBehaviour {
             //disable spriterenderer
             gameObject.GetComponent<SpriteRenderer>().enabled = false;
 
-            GameObject hitQuill = Instantiate(hitEffect, transform.TransformPoint(hitEffectOffset), Quaternion.identity) as GameObject;
+            GameObject hitQuill = Instantiate(hitEffect, transform.TransformPoint(hitEffectOffset), Quaternion.identity);
             Destroy(hitQuill, hitEffectLife);
             GetComponent<AudioSource>().Play();
 
